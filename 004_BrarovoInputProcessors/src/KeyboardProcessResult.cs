@@ -1,0 +1,23 @@
+using log4net;
+using Brarovo.Input.Processors.Parsec;
+using Brarovo.Framework.Common;
+using Timer = Brarovo.Framework.Common.Timer;
+
+using PRx08 = Brarovo.Input.Processors.Parsec.PRx08;
+
+namespace Brarovo.Input.Processors
+{
+  /// <summary>
+  /// Outcome reported by keyboard input handling, including when a card number was received.
+  /// </summary>
+  public enum KeyboardProcessResult
+  {
+    START_TIMER,
+    MESSAGE_HANDLED,
+    MESSAGE_NOT_HANDLED,
+    RESEND_BUFFER,
+    RESEND_BUFFER_HANDLED,
+    RESEND_BUFFER_REPOST,
+    CARD_RECEIVED
+  };
+}
