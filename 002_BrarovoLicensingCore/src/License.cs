@@ -423,9 +423,8 @@ namespace Brarovo.Licensing.Core
                     return stringBuilder.ToString();
                 }
 
-                // Removing two characters assumes NewLine is "\r\n", as on Windows for .NET
-                // Framework.
-                return stringBuilder.Remove(stringBuilder.Length - 2, 2).ToString();
+                // Removes the trailing Environment.NewLine, whatever its length on this platform.
+                return stringBuilder.Remove(stringBuilder.Length - Environment.NewLine.Length, Environment.NewLine.Length).ToString();
             }
 
             // любой другой случай

@@ -28,6 +28,12 @@ namespace Brarovo.Licensing.Core
 		ConnectionsAndExpirations = 2,
 
 		/// <summary>
+		/// Число подключений, занятых сейчас. Ключ состояния ограничений, а не ограничение лицензии.
+		/// </summary>
+		[EnumMember(Value = "3")]
+		CurrentConnections = 3,
+
+		/// <summary>
 		/// Клиент является full-версией или вендинг-версией?
 		/// true  - full
 		/// false - вендинг
