@@ -155,7 +155,7 @@ namespace Brarovo.Licensing.Client {
 		}
 
 		private bool IsRestrictionsStateHasModuleExpiration(int moduleId) {
-			return restrictionsState.IsStatePresent(moduleId, RestrictionId.ExpirationDate);
+			return restrictionsState.IsStatePresent(moduleId, RestrictionId.ExpireDate);
 		}
 
 		private DateTime? IsModuleExpireDateTimeFromRestrictionsState(int moduleId, DateTime checkOnDate, DateTime threshold) {
@@ -172,7 +172,7 @@ namespace Brarovo.Licensing.Client {
 		}
 
 		private DateTime? GetModuleExpireDateTimeByExpiredDateRestriction(int moduleId, DateTime checkOnDate) {
-			var threshold = GetRestrictionThresholdSafe(moduleId, RestrictionId.ExpirationDate, checkOnDate);
+			var threshold = GetRestrictionThresholdSafe(moduleId, RestrictionId.ExpireDate, checkOnDate);
 			return IsModuleExpireDateTimeFromRestrictionsState(moduleId, checkOnDate, threshold);
 		}
 
@@ -195,13 +195,13 @@ namespace Brarovo.Licensing.Client {
 			if (foundItem != null) {
 				return foundItem.To ?? DateTime.MaxValue;
 			}
-			SetRestrictionLocal(moduleId, RestrictionId.ExpirationDate, checkOnDate);
+			SetRestrictionLocal(moduleId, RestrictionId.ExpireDate, checkOnDate);
 			return null;
 		}
 
 		private DateTime? GetModuleExpireDateTimeInternal(int moduleId, DateTime checkOnDate) {
 			if (!license.IsModulePresent(moduleId)) return null;
-			bool hasExpiredRestriction = license.IsRestrictionPresent(moduleId, RestrictionId.ExpirationDate);
+			bool hasExpiredRestriction = license.IsRestrictionPresent(moduleId, RestrictionId.ExpireDate);
 			bool hasConnectionsRestriction = license.IsRestrictionPresent(moduleId, RestrictionId.ConnectionsAndExpirations);
 			if (!hasExpiredRestriction && !hasConnectionsRestriction) {
 				// Бессрочная лицензия.
@@ -598,7 +598,7 @@ namespace Brarovo.Licensing.Client {
 		}
 
 		private void SetModuleExpiredLocal(int moduleId, DateTime value) {
-			SetRestrictionLocal(moduleId, RestrictionId.ExpirationDate, value);
+			SetRestrictionLocal(moduleId, RestrictionId.ExpireDate, value);
 		}
 
 		private void SaveObtainedConnection() {
