@@ -1,7 +1,6 @@
 using log4net;
 using Brarovo.Input.Processors.Parsec;
 using Brarovo.Framework.Common;
-using Timer = Brarovo.Framework.Common.Timer;
 
 using PRx08 = Brarovo.Input.Processors.Parsec.PRx08;
 

@@ -10,6 +10,17 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
 		private readonly OposScanner_1_8_Lib.OPOSScanner iDriver;
 		private readonly OposScanner_1_8_Lib._IOPOSScannerEvents_Event iEvents;
 
+		public BarcodeOPOSDriver(string name) {
+			this.name = name;
+			driver = new OposScanner_1_8_Lib.OPOSScannerClass();
+			iDriver = driver;
+			iEvents = driver;
+			iEvents.DataEvent += driver_DataEvent;
+			iEvents.ErrorEvent += driver_ErrorEvent;
+			iEvents.DirectIOEvent += driver_DirectIOEvent;
+			iEvents.StatusUpdateEvent += driver_StatusUpdateEvent;
+		}
+
 		public string Name {
 			get { return name; }
 		}
