@@ -132,4 +132,47 @@ namespace Brarovo.Input.Processors.ZReader
     // Callback-функция устройства чтения карт
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
     public delegate bool ZR_ENUMRDSPROC([In, MarshalAs(UnmanagedType.LPStruct)]ZR_RD_INFO pInfo, ref ZP_PORT_INFO pPort, System.IntPtr pUserData);
+
+    // Информация о считывателе
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public class ZR_RD_INFO
+    {
+        // Тип считывателя
+        public ZR_RD_TYPE nType;
+        // Серийный номер
+        public uint nSn;
+    }
+
+    // Порт, на котором найден считыватель
+    [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
+    public struct ZP_PORT_INFO
+    {
+        // тип
+        public ZP_PORT_TYPE nType;
+        // имя порта
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        public string szName;
+    }
+
+    // Вызовы библиотеки считывателя; каждый возвращает HRESULT
+    public static class ZUSBProxy
+    {
+        public const int S_OK = 0;
+
+        private const string LibraryName = "ZReader.dll";
+
+        // Перечисляет считыватели, вызывая pEnumProc для каждого, пока тот возвращает true
+        [DllImport(LibraryName)]
+        public static extern int ZR_EnumReaders(ZR_ENUMRDSPROC pEnumProc, System.IntPtr pUserData);
+
+        [DllImport(LibraryName, CharSet = CharSet.Unicode)]
+        public static extern int ZR_Rd_Open(out System.IntPtr phReader, ref ZP_PORT_ADDR pAddr);
+
+        [DllImport(LibraryName)]
+        public static extern int ZR_Rd_Close(System.IntPtr hReader);
+
+        // S_OK и номер карты в pInfo, если карта лежит на считывателе; S_FALSE, если карты нет
+        [DllImport(LibraryName)]
+        public static extern int ZR_Rd_FindCard(System.IntPtr hReader, ref ZR_CARD_INFO pInfo);
+    }
 }
