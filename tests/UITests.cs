@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Brarovo.Data;
 using Brarovo.Framework.Common;
@@ -48,6 +50,46 @@ namespace Brarovo.Tests
         {
             EntityManager.INSTANCE = new EntityManager();
             Assert.Throws<BrarovoException>(() => new EntitiesCacheCleaner().Clear());
+        }
+
+        [Fact]
+        public void CacheCleanerDeletesTheCacheAndRestartsOnlyAfterTheWarningIsAccepted()
+        {
+            Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "The warning needs a display: run the tests under xvfb-run.");
+            var cache = Path.GetTempFileName();
+            try
+            {
+                var output = ClearCacheInExample(cache, "Escape");
+                Assert.True(File.Exists(cache));
+                Assert.Equal("Entities cache kept.", output.Trim());
+
+                output = ClearCacheInExample(cache, "Return");
+                Assert.False(File.Exists(cache));
+                // The restarted example finds nothing left to clear.
+                Assert.Equal(new[] { "Entities cache deleted; restarting.", "No entities cache at " + cache + ": nothing to clear." },
+                    output.Trim().Split('\n'));
+            }
+            finally
+            {
+                File.Delete(cache);
+            }
+        }
+
+        /// <summary>
+        /// Runs the example's cache clearing, answers its warning box with the key and returns what
+        /// the example and its restarted copy print.
+        /// </summary>
+        private static string ClearCacheInExample(string cache, string key)
+        {
+            var example = Path.Combine(Path.GetDirectoryName(typeof(UITests).Assembly.Location), "Brarovo.Example.exe");
+            using (var process = Process.Start(new ProcessStartInfo("mono", "\"" + example + "\" --clear-cache \"" + cache + "\"")
+                   { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (var answer = Process.Start("xdotool", "search --sync --name Brarovo.Example windowfocus --sync key " + key))
+            {
+                var output = process.StandardOutput.ReadToEndAsync();
+                Assert.True(answer.WaitForExit(60000) && process.WaitForExit(60000) && output.Wait(60000));
+                return output.Result;
+            }
         }
     }
 }
