@@ -28,23 +28,16 @@ namespace Brarovo.Framework.Common
 
         private sealed class LockExit : IDisposable
         {
-            private Action exit;
+            private readonly Action exit;
 
             public LockExit(Action exit)
             {
                 this.exit = exit;
             }
 
-            /// <summary>
-            /// Exits once; a second Dispose does nothing.
-            /// </summary>
             public void Dispose()
             {
-                var action = Interlocked.Exchange(ref exit, null);
-                if (action != null)
-                {
-                    action();
-                }
+                exit();
             }
         }
     }
