@@ -84,10 +84,16 @@ namespace Brarovo.Tests
             var example = Path.Combine(Path.GetDirectoryName(typeof(UITests).Assembly.Location), "Brarovo.Example.exe");
             using (var process = Process.Start(new ProcessStartInfo("mono", "\"" + example + "\" --clear-cache \"" + cache + "\"")
                    { UseShellExecute = false, RedirectStandardOutput = true }))
-            using (var answer = Process.Start("xdotool", "search --sync --name Brarovo.Example windowfocus --sync key " + key))
             {
                 var output = process.StandardOutput.ReadToEndAsync();
-                Assert.True(answer.WaitForExit(60000) && process.WaitForExit(60000) && output.Wait(60000));
+                var deadline = DateTime.Now.AddSeconds(60);
+                // The box can be found before it takes keys, so the key is pressed until the example exits.
+                while (!process.WaitForExit(1000) && DateTime.Now < deadline)
+                {
+                    using (var answer = Process.Start(new ProcessStartInfo("xdotool", "search --name Brarovo.Example windowfocus key " + key) { UseShellExecute = false }))
+                        answer.WaitForExit(10000);
+                }
+                Assert.True(process.HasExited && output.Wait(60000));
                 return output.Result;
             }
         }
