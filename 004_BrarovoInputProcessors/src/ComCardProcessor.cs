@@ -195,7 +195,7 @@ public sealed class ComCardProcessor : Processor
                 // minimum number of bytes is held.
                 if (!line.Contains("\r") && !line.Contains("\n") && !(minBytesToReceive > 0 && minBytesToReceive <= length))
                     return;
-                line = line.Trim('\0').Trim('\r').Trim('\n');
+                line = line.Trim('\0', '\r', '\n');
                 Log.Debug("Line from reader scanned, length " + line.Length);
             }
 
