@@ -34,8 +34,8 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
 
 		/// <summary>
 		/// 16 is VK_SHIFT. A two-key list containing Shift collapses to one shifted code, so {16,
-		/// 0x41} gives 0x141. Longer lists come out reversed, and each Shift applies to the key
-		/// before it: {0x41, 16, 0x42} gives 0x42, then 0x141.
+		/// 0x41} gives 0x141. Longer lists keep their typed order, and each Shift applies to the key
+		/// after it: {0x41, 16, 0x42} gives 0x41, then 0x142.
 		/// </summary>
 		private static IEnumerable<Int16> ConvertVirtualKeyCodesToScanCodes(IEnumerable<int> virtualKeys) {
 			if (virtualKeys.Count() == 2) {
@@ -46,7 +46,7 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
 				}
 			}
 			bool isShiftPressed = false;
-			foreach (var k in virtualKeys.Reverse()) {
+			foreach (var k in virtualKeys) {
 				if (k == 16) {
 					isShiftPressed = true;
 					continue;
@@ -91,10 +91,8 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
 		}
 
 		public override void Close() {
-			if (Enabled) {
-				ComponentDispatcher.ThreadFilterMessage -= PreprocessMessage;
-				Enabled = false;
-			}
+			ComponentDispatcher.ThreadFilterMessage -= PreprocessMessage;
+			Enabled = false;
 		}
 
 		private void PreprocessMessage(ref MSG msg, ref bool handled) {
@@ -181,7 +179,7 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
 			if (!configured) {
 				return false;
 			}
-			if (cardSuffixKeys.Length == 0 || cardSuffixKeys.Length == 0) {
+			if (cardPrefixKeys.Length == 0 || cardSuffixKeys.Length == 0) {
 				return false;
 			}
 			// This length check also keeps the prefix and suffix loops inside the filled part of
