@@ -16,7 +16,7 @@ namespace Brarovo.Input.Processors
 
     public override void Attach()
     {
-      // The handler is attached after activation; Detach only deactivates and does not remove it.
+      // The handler is attached after activation; Detach removes it again.
       MagneticStripeReader.Activate(serviceObjectName);
       MagneticStripeReader.CardSlided += this.MagneticStripeReader_CardSlided;
     }
@@ -24,6 +24,7 @@ namespace Brarovo.Input.Processors
     public override void Detach()
     {
       MagneticStripeReader.Deactivate();
+      MagneticStripeReader.CardSlided -= this.MagneticStripeReader_CardSlided;
     }
 
     public override void Configurate(Framework.Common.CardProcessor.ICardReaderConfig config)
