@@ -79,14 +79,18 @@ namespace Brarovo.Tests
         public void BarcodeProcessorReportsOposScans()
         {
             OPOSScannerClass.Connect("Scanner 1");
-            var config = new CardReaderConfig { OPOSBarcodeScanerName = { "Scanner 1" } };
-            var reads = Run(new BarcodeProcessor(), config, () =>
+            // The keyboard driver is configured beside it: a card prefix as typed, Shift first.
+            var config = new CardReaderConfig { OPOSBarcodeScanerName = { "Scanner 1" }, UseKeyboardBarcodeScaner = true, CardReaderPrefix = { 16, 0x41, 0x42 } };
+            var processor = new BarcodeProcessor();
+            var reads = Run(processor, config, () =>
             {
                 OPOSScannerClass.Scan("Scanner 1", "4600000000017");
                 OPOSScannerClass.Scan("Scanner 1", "4600000000024");
             }, 2);
             Assert.Equal(new[] { "4600000000017", "4600000000024" }, reads.Select(r => r.Track2));
             Assert.Equal("<OPOSDriver name=\"Scanner 1\"/>", reads[0].Track3);
+            var keyboard = ((IEnumerable<object>) Field(processor, "drivers")).Last();
+            Assert.Equal(new short[] { 0x141, 0x42 }, (short[]) Field(keyboard, "cardPrefixKeys"));
 
             var unplugged = new BarcodeProcessor();
             unplugged.Configurate(new CardReaderConfig { OPOSBarcodeScanerName = { "No such scanner" } });
@@ -125,8 +129,17 @@ namespace Brarovo.Tests
         {
             MagneticStripeReader.Connect("MSR 1");
             var config = new CardReaderConfig { IsPOSCardReader = true, ServiceObjectName = "MSR 1" };
-            var read = Assert.Single(Run(new POSProcessor(), config, () => MagneticStripeReader.Swipe("MSR 1", "%B4000^CARD?", ";4000=2512?", "+77?")));
+            var processor = new POSProcessor();
+            var read = Assert.Single(Run(processor, config, () => MagneticStripeReader.Swipe("MSR 1", "%B4000^CARD?", ";4000=2512?", "+77?")));
             Assert.Equal(new[] { "%B4000^CARD?", ";4000=2512?", "+77?" }, new[] { read.Track1, read.Track2, read.Track3 });
+
+            // Attached again after Detach, each swipe is reported once.
+            var reads = new List<MagnetTrackData>();
+            processor.CardRollSucceeded += (sender, e) => reads.Add(e.Value);
+            processor.Attach();
+            MagneticStripeReader.Swipe("MSR 1", "%B4001^CARD?", ";4001=2512?", "+78?");
+            processor.Detach();
+            Assert.Equal(";4001=2512?", Assert.Single(reads).Track2);
         }
 
         [Fact]
