@@ -57,7 +57,7 @@ namespace Brarovo.Framework.POS
                 return;
             int length = uidLength == 0 ? uid.Length : Math.Min(uidLength, uid.Length);
             CurrentTagIdString = HexStringHelper.ToHexString(uid, 0, length);
-            DataEvent?.Invoke(this, new DataEventArgs(0));
+            DataEvent?.Invoke(this, new DataEventArgs());
         }
 
         public event EventHandler<DataEventArgs> DataEvent;

@@ -6,11 +6,5 @@ namespace Microsoft.PointOfService
 {
     public class DataEventArgs : EventArgs
     {
-        public DataEventArgs(int status)
-        {
-            Status = status;
-        }
-
-        public int Status { get; private set; }
     }
 }
