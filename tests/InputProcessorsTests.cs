@@ -100,6 +100,12 @@ namespace Brarovo.Tests
             Assert.True(Logged("Cannot open driver result=109"));
             unplugged.Release();
             unplugged.Detach();
+
+            // A keyboard scanner alone, with no name lists, is active and configures.
+            var keyboardOnly = new CardReaderConfig { OPOSBarcodeScanerName = null, ComBarcodeScanerPort = null, UseKeyboardBarcodeScaner = true };
+            Assert.True(processor.CheckIsActive(keyboardOnly));
+            processor.Configurate(keyboardOnly);
+            Assert.Single((IEnumerable<object>) Field(processor, "drivers"));
         }
 
         [Fact]

@@ -51,9 +51,8 @@ public sealed class BarcodeProcessor : Processor
         // handlers attached twice.
         ClearDrivers();
 
-        // Both name lists are read without a null check here, while CheckIsActive allows either
-        // one to be null.
-        foreach (string scannerName in config.OPOSBarcodeScanerName)
+        // CheckIsActive allows either name list to be null; a null list adds no driver.
+        foreach (string scannerName in config.OPOSBarcodeScanerName ?? new List<string>())
         {
             var driver = new BarcodeOPOSDriver(scannerName);
             driver.BarcodeScanned += driver_BarcodeScanned;
@@ -62,7 +61,7 @@ public sealed class BarcodeProcessor : Processor
             Log.Info("Add Driver " + driver.Name);
         }
 
-        foreach (string portName in config.ComBarcodeScanerPort)
+        foreach (string portName in config.ComBarcodeScanerPort ?? new List<string>())
         {
             var driver = new BarcodeComDriver(portName);
             driver.CardRollStarted += driver_CardRollStarted;
