@@ -99,10 +99,14 @@ namespace Brarovo.Input.Processors
       }
       catch (Exception ex)
       {
-        // Only port I/O errors turn into a failed read; the configuration errors thrown above go
-        // on to the caller.
+        // Port I/O errors turn into a failed read. The configuration errors thrown above are
+        // reported with their own message, as nothing can catch them on the port's thread.
         if (!IsSerialIoException(ex))
-          throw;
+        {
+          LOG.Error("Invalid Kodos RD settings.", ex);
+          OnCardRollFailed(this, new Framework.Common.EventArgs<Object>(ex.Message));
+          return;
+        }
         LOG.Error("Cannot read data from Kodos RD device.", ex);
         cardRollFailed = true;
       }
