@@ -86,8 +86,13 @@ internal class AnsiMessageProcessor : KeyboardMessageProcessor
                     // keys reads the shift state from that table.
                     if ((int)message.wParam == ShiftKey)
                         EmulateShift(message.message == WmKeyDown);
-                    else if (!WinApi.TranslateMessage(ref current))
+                    else
+                    {
+                        // TranslateMessage only adds the character message; the key message is
+                        // still dispatched, so keys with no character are not lost.
+                        WinApi.TranslateMessage(ref current);
                         WinApi.DispatchMessage(ref current);
+                    }
                 }
             }
             EndShiftEmulation();
