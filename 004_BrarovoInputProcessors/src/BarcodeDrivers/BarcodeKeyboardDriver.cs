@@ -99,14 +99,15 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
 			handled = false;
 
 			// A timer created without a window posts WM_TIMER with hwnd zero and its id in wParam.
-			// A match means the read did not finish within bufferingTimeout ms.
+			// A match means the read did not finish within bufferingTimeout ms. The timer repeats
+			// until it is killed.
 			if (msg.message == WinApi.WM_TIMER &&
 			    bufferingTimer != IntPtr.Zero &&
 			    msg.wParam == bufferingTimer &&
 			    msg.hwnd == IntPtr.Zero
 				) {
 				lock (lockObject) {
-					ResetBuffering();
+					StopBuffering();
 				}
 				OnCardRollFailed(this, new EventArgs<object>(string.Empty));
 				return;
