@@ -27,9 +27,9 @@ namespace Brarovo.Input.Processors.Parsec {
 			// The hex flag is only stored here and is applied in Attach, so this must run before
 			// Attach for the setting to take effect.
 			isReaderHex = config.ParsecReaderHex;
-			// File.Exists resolves the name against the current directory. The reader also needs a
-			// 32-bit process.
-			return config.ParsecReaderEnabled && File.Exists("prx08.dll") && !Environment.Is64BitProcess;
+			// The library is looked for in the application folder, where it is loaded from, whatever
+			// the current directory. The reader also needs a 32-bit process.
+			return config.ParsecReaderEnabled && File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "prx08.dll")) && !Environment.Is64BitProcess;
 		}
 
 		public override void Detach() {
