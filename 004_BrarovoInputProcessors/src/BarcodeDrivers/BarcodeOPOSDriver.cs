@@ -43,7 +43,7 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
 			int result;
 			result = iDriver.Open(Name);
 			// Failures are only logged; Open returns without throwing and leaves the device
-			// unopened or unclaimed.
+			// unopened. A device that opens but cannot be claimed is closed again.
 			if (result != (int)OposScanner_1_8_Lib.OPOS_Constants.OPOS_SUCCESS) {
 			  Log.Error("Cannot open driver result=" + result);
         return;
@@ -53,6 +53,7 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
       result = iDriver.ClaimDevice((int)OposScanner_1_8_Lib.OPOS_Constants.OPOS_FOREVER);
       if (result != (int)OposScanner_1_8_Lib.OPOS_Constants.OPOS_SUCCESS) {
         Log.Error("Cannot claim driver result=" + result);
+        iDriver.Close();
         return;
       }
       iDriver.FreezeEvents = false;
