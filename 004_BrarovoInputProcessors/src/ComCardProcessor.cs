@@ -153,6 +153,7 @@ public sealed class ComCardProcessor : Processor
             port = null;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             // The field is copied because Close may set it to null on another thread while this
@@ -251,6 +252,7 @@ public sealed class ComCardProcessor : Processor
             ClearBuffer();
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void port_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
         {
             Log.Error("Port error: " + e.EventType);
@@ -258,7 +260,8 @@ public sealed class ComCardProcessor : Processor
         }
 
         /// <summary>
-        /// Resets only the count; the old bytes are overwritten by later reads.
+        /// Resets only the count; the old bytes are overwritten by later reads. The port raises its
+        /// data and error events on pool threads, so both handlers run one at a time.
         /// </summary>
         private void ClearBuffer()
         {
