@@ -1,5 +1,3 @@
-using System.Timers;
-using Timer = System.Timers.Timer;
 namespace Brarovo.Input.Processors.BarcodeDrivers {
 	internal sealed class BarcodeOPOSDriver : BarcodeDriver {
 		private static readonly log4net.ILog Log = Brarovo.Framework.Common.LogFactory.Instance.GetLogger(typeof(BarcodeOPOSDriver));
@@ -40,8 +38,7 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
         return;
       }
 			ClearData();
-			int result;
-			result = iDriver.Open(Name);
+			int result = iDriver.Open(Name);
 			// Failures are only logged; Open returns without throwing and leaves the device
 			// unopened. A device that opens but cannot be claimed is closed again.
 			if (result != (int)OposScanner_1_8_Lib.OPOS_Constants.OPOS_SUCCESS) {
@@ -71,7 +68,7 @@ namespace Brarovo.Input.Processors.BarcodeDrivers {
 		}
 
 		private void driver_DataEvent(int Status) {
-      string scanData = (string)iDriver.ScanData.Clone();
+      string scanData = iDriver.ScanData;
 			Log.Info("scanData=" + scanData);
       OnBarcodeScanned("<OPOSDriver name=\"" + Name + "\"/>", scanData);
 			// OPOS clears DataEventEnabled after it delivers each data event, so it is re-armed
