@@ -1,9 +1,3 @@
-using log4net;
-using Brarovo.Input.Processors.Parsec;
-using Brarovo.Framework.Common;
-
-using PRx08 = Brarovo.Input.Processors.Parsec.PRx08;
-
 namespace Brarovo.Input.Processors
 {
   /// <summary>
