@@ -29,7 +29,7 @@ namespace Brarovo.Input.Processors.Parsec {
 			isReaderHex = config.ParsecReaderHex;
 			// The library is looked for in the application folder, where it is loaded from, whatever
 			// the current directory. The reader also needs a 32-bit process.
-			return config.ParsecReaderEnabled && File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "prx08.dll")) && !Environment.Is64BitProcess;
+			return config.ParsecReaderEnabled && File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ParsecUtil.LibraryName)) && !Environment.Is64BitProcess;
 		}
 
 		public override void Detach() {

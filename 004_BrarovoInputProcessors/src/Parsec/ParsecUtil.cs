@@ -42,13 +42,12 @@ namespace Brarovo.Input.Processors.Parsec {
 					byte[] uidValue = new byte[256];
 					short count = 0;
 					ulong uid = 0;
-					// A status of 0 means a card was read. Hex mode formats the first count raw
+					// An Ok status means a card was read. Hex mode formats the first count raw
 					// bytes; otherwise the numeric UID is printed in invariant-culture decimal.
 					if (
-						(short)
 						(IsReaderHex
 							? PRx08.ReadCardNumberRaw(DeviceNumber, out method, uidValue, out count)
-							: PRx08.ReadCardNumber(DeviceNumber, out uid)) == 0) {
+							: PRx08.ReadCardNumber(DeviceNumber, out uid)) == PRx08.Result.Ok) {
 						string data = IsReaderHex
 							? HexStringHelper.ToHexString(uidValue, 0, count)
 							: uid.ToString(CultureInfo.InvariantCulture);
@@ -100,7 +99,7 @@ namespace Brarovo.Input.Processors.Parsec {
 				return;
 			}
 			var stat = PRx08.OpenReader(DeviceNumber);
-			if ((short)stat != 0) {
+			if (stat != PRx08.Result.Ok) {
 				Log.DebugFormat("Error opening reader [{0}]", stat);
 				return;
 			}
@@ -119,7 +118,7 @@ namespace Brarovo.Input.Processors.Parsec {
 		/// </summary>
 		public void Close() {
 			var code = PRx08.CloseReader(DeviceNumber);
-			if ((short)code != 0) {
+			if (code != PRx08.Result.Ok) {
 				Log.DebugFormat("Error closing reader [{0}]", code);
 			}
 			StopCheckThread();
