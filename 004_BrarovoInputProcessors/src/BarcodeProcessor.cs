@@ -15,7 +15,7 @@ public sealed class BarcodeProcessor : Processor
 {
     private static readonly log4net.ILog Log = LogFactory.Instance.GetLogger(typeof(BarcodeProcessor));
 
-    private readonly System.Collections.Generic.List<Brarovo.Input.Processors.BarcodeDrivers.BarcodeDriver> drivers = new List<BarcodeDriver>();
+    private readonly List<BarcodeDriver> drivers = new List<BarcodeDriver>();
 
     public override bool CheckIsActive(ICardReaderConfig config)
     {

@@ -48,7 +48,7 @@ public sealed class ComCardProcessor : Processor
 
         private readonly bool isHardwareFlowControl;
 
-        private readonly System.Text.RegularExpressions.Regex trackRegex;
+        private readonly Regex trackRegex;
 
         private readonly System.Diagnostics.Stopwatch intercharacterTimer = new System.Diagnostics.Stopwatch();
 

@@ -23,7 +23,7 @@ public sealed class JettonSmartCardProcessor : Processor
         scanner = new Brarovo.Framework.POS.PCSCSmartCardReader(DeviceName);
     }
 
-    private log4net.ILog LOG
+    private ILog LOG
     {
         get { return logWrapper.Log; }
     }

@@ -12,9 +12,9 @@ namespace Brarovo.Input.Processors;
 /// </summary>
 public class Loader
 {
-    private static readonly Brarovo.Framework.Common.LogWrapper LogWrapper = new LogWrapper(typeof(Loader));
+    private static readonly LogWrapper LogWrapper = new LogWrapper(typeof(Loader));
 
-    private readonly System.Collections.Generic.List<Brarovo.Framework.Common.CardProcessor.Processor> loadedProcessors = new List<Processor>();
+    private readonly List<Processor> loadedProcessors = new List<Processor>();
 
     private Loader()
     {
