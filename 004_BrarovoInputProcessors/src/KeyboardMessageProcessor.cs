@@ -51,7 +51,7 @@ namespace Brarovo.Input.Processors
       // Letters, digits and the key codes 13, 16, 187, 188, 190 and 191 keep a swipe going; any
       // other key aborts it and the buffer is replayed.
       var pKey = (Int32)key;
-      return !Char.IsLetterOrDigit((Char)(Int32)key) && pKey != 13 && pKey != 187 && pKey != 16 && pKey != 191 && pKey != 188 && pKey != 190;
+      return !Char.IsLetterOrDigit((Char)pKey) && pKey != 13 && pKey != 187 && pKey != 16 && pKey != 191 && pKey != 188 && pKey != 190;
     }
 
     protected bool IsAcceptableTrack2Char(Char buffer)

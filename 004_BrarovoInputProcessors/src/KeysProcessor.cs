@@ -129,7 +129,7 @@ namespace Brarovo.Input.Processors
     {
       // IsUnicode selects the processor; prefix, suffix and timeout must be set before Attach so
       // the first swipe uses them.
-      processor = config.IsUnicode ? (KeyboardMessageProcessor)new UnicodeMessageProcessor() : new AnsiMessageProcessor();
+      processor = config.IsUnicode ? new UnicodeMessageProcessor() : new AnsiMessageProcessor();
       processor.SetupPrefixAndSuffix(config.CardReaderPrefix, config.CardReaderSuffix);
       cardTimeout = config.Timeout;
     }

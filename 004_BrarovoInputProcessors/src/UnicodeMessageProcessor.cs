@@ -26,7 +26,7 @@ namespace Brarovo.Input.Processors
           if ((Int32)msg.wParam == 0x0D)
           {
             this.cardBuffer.Add(msg);
-            return this.CheckNewChar((Char)'\n');
+            return this.CheckNewChar('\n');
           }
 
 	        return KeyboardProcessResult.MESSAGE_NOT_HANDLED;
